@@ -117,7 +117,7 @@ namespace ShoppingCartService
                 if (shoppingCartMaxAmount > 0.00M && GetShoppingCart().GetShoppingCartTotal(configurationService).Total > shoppingCartMaxAmount)
                 {
                     //remove the item that was just added
-                    RemoveItem(product, true);
+                    RemoveItem(product, false);
 
                     //fire the max event
                     ShoppingCartMaxAmountExceeded?.Invoke(this, "Adding item causes cart to exceed maximum amount of " + shoppingCartMaxAmount.ToString("c"));
@@ -129,8 +129,9 @@ namespace ShoppingCartService
                 // and only the amount event fires.
                 if (shoppingCartMaxQuantity > 0.00M && GetShoppingCart().Sum(x => x.Quantity) > shoppingCartMaxQuantity)
                 {
-                    // Undoes the single unit just added by going through the normal removal path.
-                    RemoveItem(product, true);
+                    // Undoes the single unit just added by going through the normal removal path,
+                    // without asking for confirmation.
+                    RemoveItem(product, false);
                     ShoppingCartMaxQuantityExceeded?.Invoke(this, $@"Adding item causes cart to exceed maximum quantity of {shoppingCartMaxQuantity}");
                     return;
                 }
@@ -177,6 +178,8 @@ namespace ShoppingCartService
                     }
                     else
                     {
+                        // The slot of the unit taken off goes with it.
+                        item.SlotNumbers.Remove(item.Quantity);
                         item.Quantity--;
                         // Same index reassignment as in AddItem, so observers see the quantity
                         // change.
